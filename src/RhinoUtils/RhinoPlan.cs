@@ -11,6 +11,7 @@ using Yolo.Furnishing.Entities.Block;
 using Yolo.PlanLibrary;
 using Rhino.DocObjects;
 using Rhino.Geometry;
+using Transform = Rhino.Geometry.Transform;
 
 namespace RhinoUtils
 {

@@ -7,6 +7,7 @@ using PluginUtils.ErrorLogging;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
+using Transform = Rhino.Geometry.Transform;
 using Yolo.Drawing;
 using Yolo.DrawingPlan;
 using Yolo.Entities;

@@ -55,7 +55,7 @@ namespace RhinoUtils
                         continue;
                     }
 
-                    var furnitureType = Settings.Furniture.furnitureByIndex[heightRoundedTen];
+                    var furnitureType = Yolo.Settings.Furniture.furnitureByIndex[heightRoundedTen];
                     var positiveRotationY = array[2] % 10000 >= 4000;
                     var numerator = array[2] % 10000 % 4000 / 1000;
                     var angle = numerator * System.Math.PI / 2;
@@ -69,7 +69,7 @@ namespace RhinoUtils
                         continue;
                     }
 
-                    if (Settings.Furniture.doors.Contains(furnitureType))
+                    if (Yolo.Settings.Furniture.doors.Contains(furnitureType))
                     {
                         doorFurniturePoints.Add(furniturePoint);
                     }
@@ -145,7 +145,7 @@ namespace RhinoUtils
                     if (heightRoundedTen == 150 || heightRoundedTen == 190)
                     {
                         var clipped = height % 10 >= 4;
-                        var furnitureType = Settings.Furniture.furnitureByIndex[heightRoundedTen];
+                        var furnitureType = Yolo.Settings.Furniture.furnitureByIndex[heightRoundedTen];
                         var miniLinesV = curvePolyline.ExplodeToLines();
                         var corner = new FurnitureCorner(miniLinesV[0], furnitureType, clipped);
                         cornerFurniturePoints.Add(corner);
