@@ -1,0 +1,4 @@
+using Xunit;
+
+// the tests share Rhino's active document and the plug-in's custom settings
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
