@@ -24,11 +24,6 @@ namespace Geometry
         {
             return new IntPoint(X, Y);
         }
-
-        public override string ToString()
-        {
-            return "(" + X + ", " + Y + ")";
-        }
     }
 
     /// <summary>

@@ -36,10 +36,5 @@ namespace ClipperLib
         {
             return !a.Equals(b);
         }
-
-        public override string ToString()
-        {
-            return "(" + X + ", " + Y + ")";
-        }
     }
 }

@@ -86,16 +86,14 @@ namespace Rhino.DocObjects
     {
         private readonly RhinoObject[] objects;
 
-        internal InstanceDefinition(string name, string description, int index, IEnumerable<GeometryBase> geometry)
+        internal InstanceDefinition(string name, int index, IEnumerable<GeometryBase> geometry)
         {
             Name = name;
-            Description = description;
             Index = index;
             objects = geometry.Select(g => new RhinoObject(g, null)).ToArray();
         }
 
         public string Name { get; }
-        public string Description { get; }
         public int Index { get; }
 
         public RhinoObject[] GetObjects() => objects.ToArray();
@@ -137,10 +135,6 @@ namespace Rhino.DocObjects
         {
             this.obj = obj;
         }
-
-        public Guid ObjectId => obj.Id;
-
-        public RhinoObject Object() => obj;
 
         public Curve Curve() => obj.Geometry as Curve;
     }

@@ -235,7 +235,7 @@ namespace Rhino.DocObjects.Tables
                 copy.Transform(toOrigin);
                 return copy;
             }).ToList();
-            var definition = new InstanceDefinition(name, description, definitions.Count, copies);
+            var definition = new InstanceDefinition(name, definitions.Count, copies);
             definitions.Add(definition);
             return definition.Index;
         }

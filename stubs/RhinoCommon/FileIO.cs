@@ -27,8 +27,6 @@ namespace Rhino.FileIO
         {
         }
 
-        public int Count => objects.Count;
-
         public IEnumerator<File3dmObject> GetEnumerator() => objects.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -95,28 +95,22 @@ namespace Rhino.Geometry
     {
         private readonly Curve boundary;
 
-        private Hatch(Curve boundary, int patternIndex)
+        private Hatch(Curve boundary)
         {
             this.boundary = boundary;
-            PatternIndex = patternIndex;
         }
-
-        public int PatternIndex { get; }
 
         /// <summary>One hatch per closed curve (open curves are skipped).</summary>
         public static Hatch[] Create(IEnumerable<Curve> curves, int hatchPatternIndex, double rotationRadians, double scale, double tolerance)
         {
             return curves.Where(c => c != null && c.IsClosed)
-                .Select(c => new Hatch((Curve)c.Duplicate(), hatchPatternIndex))
+                .Select(c => new Hatch((Curve)c.Duplicate()))
                 .ToArray();
         }
 
-        /// <summary>The outer boundary (outer = true) or the inner ones (none in the stand-in).</summary>
-        public Curve[] Get3dCurves(bool outer) => outer ? new[] { (Curve)boundary.Duplicate() } : new Curve[0];
-
         public override BoundingBox GetBoundingBox(bool accurate) => boundary.GetBoundingBox(accurate);
 
-        public override GeometryBase Duplicate() => new Hatch((Curve)boundary.Duplicate(), PatternIndex);
+        public override GeometryBase Duplicate() => new Hatch((Curve)boundary.Duplicate());
 
         public override bool Transform(Transform xform) => boundary.Transform(xform);
     }

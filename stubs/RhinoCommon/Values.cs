@@ -293,7 +293,7 @@ namespace Rhino.Geometry
             m = values;
         }
 
-        public double this[int row, int column] => m == null ? 0 : m[row * 4 + column];
+        internal double this[int row, int column] => m == null ? 0 : m[row * 4 + column];
 
         public static Transform Identity => new Transform(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
 

@@ -29,11 +29,6 @@ namespace Geometry.Float
             Y = X * sin + Y * cos;
             X = x;
         }
-
-        public override string ToString()
-        {
-            return "(" + X + ", " + Y + ")";
-        }
     }
 
     public class Line2D
