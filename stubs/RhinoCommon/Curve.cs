@@ -97,11 +97,8 @@ namespace Rhino.Geometry
             var best = testPoint.DistanceTo(Vertices[0]);
             for (var i = 0; i < LastIndex; i++)
             {
-                var a = Vertices[i];
-                var d = Vertices[i + 1] - a;
-                var lengthSquared = Vector3d.Dot(d, d);
-                var s = lengthSquared > 0 ? Math.Max(0, Math.Min(1, Vector3d.Dot(testPoint - a, d) / lengthSquared)) : 0;
-                var distance = testPoint.DistanceTo(a + d * s);
+                var s = new Line(Vertices[i], Vertices[i + 1]).ClosestParameter(testPoint, true);
+                var distance = testPoint.DistanceTo(Point3d.Lerp(Vertices[i], Vertices[i + 1], s));
                 if (distance < best)
                 {
                     best = distance;

@@ -109,7 +109,7 @@ namespace Rhino.Geometry.Intersect
                 foreach (var (ta, _) in SegmentSegment(v[i], v[i + 1], from, to, tolerance))
                 {
                     var pointA = curve.PointAt(i + ta);
-                    var tb = Vector3d.Dot(pointA - line.From, direction) / (length * length);
+                    var tb = line.ClosestParameter(pointA, false);
                     Add(events, pointA, line.From + direction * tb, i + ta, tb, tolerance);
                 }
             }

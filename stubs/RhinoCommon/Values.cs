@@ -166,14 +166,16 @@ namespace Rhino.Geometry
         /// <summary>Distance to the segment (finite) or to the infinite line through it.</summary>
         public double DistanceTo(Point3d point, bool limitToFiniteSegment)
         {
+            return point.DistanceTo(Point3d.Lerp(From, To, ClosestParameter(point, limitToFiniteSegment)));
+        }
+
+        /// <summary>Parameter (0 at From, 1 at To) of the closest point on the segment or the infinite line.</summary>
+        internal double ClosestParameter(Point3d point, bool limitToFiniteSegment)
+        {
             var d = To - From;
             var lengthSquared = Vector3d.Dot(d, d);
             var t = lengthSquared > 0 ? Vector3d.Dot(point - From, d) / lengthSquared : 0;
-            if (limitToFiniteSegment)
-            {
-                t = Math.Max(0, Math.Min(1, t));
-            }
-            return point.DistanceTo(From + d * t);
+            return limitToFiniteSegment ? Math.Max(0, Math.Min(1, t)) : t;
         }
 
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(new[] { From, To });
