@@ -129,13 +129,11 @@ namespace Rhino.DocObjects
     /// <summary>A picked object; it keeps the geometry, which stays readable after the object is deleted.</summary>
     public class ObjRef
     {
-        private readonly RhinoObject obj;
-
-        internal ObjRef(RhinoObject obj)
+        internal ObjRef(Guid id)
         {
-            this.obj = obj;
+            ObjectId = id;
         }
 
-        public Curve Curve() => obj.Geometry as Curve;
+        public Guid ObjectId { get; }
     }
 }

@@ -84,7 +84,7 @@ namespace Rhino.Input.Custom
                 return GetResult.Cancel;
             }
             chosen.ForEach(o => o.Selected = true);
-            picked = chosen.Select(o => new ObjRef(o)).ToList();
+            picked = chosen.Select(o => new ObjRef(o.Id)).ToList();
             result = picked.Count == 0 ? Result.Nothing : Result.Success;
             return picked.Count == 0 ? GetResult.Nothing : GetResult.Object;
         }

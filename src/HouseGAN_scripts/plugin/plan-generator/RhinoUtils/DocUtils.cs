@@ -144,7 +144,7 @@ namespace RhinoUtils
             {
                 foreach(var objRef in getCurve.Objects())
                 {
-                    result.Add(objRef.Curve());
+                    result.Add(segments[_segmentGuids.IndexOf(objRef.ObjectId)]);
                 }
             }
             RhinoDoc.ActiveDoc.Objects.UnselectAll(true);
