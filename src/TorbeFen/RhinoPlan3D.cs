@@ -87,6 +87,7 @@ namespace RhinoUtils
                     if (result == null)
                     {
                         PluginUtils.ErrorLogging.Logger.LogError("diff in makefurniturepolybase is null", "TorbeFen");
+                        extrusions.Add(cylinder);
                         continue;
                     }
                     

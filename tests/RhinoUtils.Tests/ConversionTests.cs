@@ -44,6 +44,9 @@ namespace RhinoUtils.Tests
             // (3500, 4250) mm from the box corner, turned 0.3 rad counter-clockwise
             Assert.Equal(new IntPoint(2088, 5095), intPoint);
             Assert.True(conversion.IntPointToRhinoPoint(intPoint).DistanceTo(point) < 0.001);
+            var outline = Rectangle(2, 3, 12, 11);
+            var back = conversion.PolygonToCurve(conversion.CurveToPolygon2D(outline));
+            Assert.All(outline.Points().Zip(back.Points()), pair => Assert.True(pair.First.DistanceTo(pair.Second) < 1e-9));
 
             var doc = RhinoDoc.CreateHeadless(null);
             var id = doc.Objects.AddText(new TextEntity { Plane = new Plane(new Point3d(4, 5, 0), Vector3d.ZAxis), PlainText = "Bath" });

@@ -235,10 +235,12 @@ namespace RhinoUtils
 
         public Point3d Point2DToRhinoPoint(Float.Point2D point)
         {
+            var rotated = new Float.Point2D(point.X, point.Y);
+            rotated.Rotate(-Rotation);
             return new Point3d(
-                point.X / Settings.rhinoScaleFactors[UnitSystem],
-                point.Y / Settings.rhinoScaleFactors[UnitSystem],
-                0);
+                rotated.X / Settings.rhinoScaleFactors[UnitSystem] + Vector.X,
+                rotated.Y / Settings.rhinoScaleFactors[UnitSystem] + Vector.Y,
+                Vector.Z);
         }
 
         public double YoloScalarToRhinoScalar(long value)
