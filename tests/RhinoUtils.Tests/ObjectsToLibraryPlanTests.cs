@@ -106,10 +106,11 @@ namespace RhinoUtils.Tests
         [Fact]
         public void ParseMinimal_FindsRoomsEntranceAndFunctionPoints()
         {
-            var plan = ObjectsToLibraryPlan.ParseMinimal(Draw((3, 0, 0), (2, 5, 2), (8, 1, 3)).Objects.ToList(), new Yolo.PlanLibrary.Meta.Meta());
+            var plan = ObjectsToLibraryPlan.ParseMinimal(Draw((3, 0, 1), (2, 5, 2), (8, 1, 3)).Objects.ToList(), new Yolo.PlanLibrary.Meta.Meta());
 
             Assert.Equal(new[] { 8e6, 8e6, 8e6, 8e6, 18e6, 30e6 }, plan.Rooms.Select(r => r.Boundary.Area()).OrderBy(a => a));
             Assert.Equal((FurnitureType.Root, 3000L, 0L), (plan.Entrance.FurnitureType, plan.Entrance.Point.X, plan.Entrance.Point.Y));
+            Assert.Equal(Math.PI / 2, plan.Entrance.Angle, 9);
             Assert.Equal(RoomFunctions.Known[2], At(plan, 3, 5).RoomFunction);
             Assert.Equal(RoomFunctions.Known[3], At(plan, 8, 1).RoomFunction);
             Assert.All(new[] { At(plan, 3, 1), At(plan, 8, 3), At(plan, 8, 5), At(plan, 8, 7) }, r => Assert.Null(r.RoomFunction));

@@ -375,7 +375,7 @@ namespace RhinoUtils
                 var clipperPoint = new IntPoint(array[0], array[1]);
                 if (outerBoundary.Touches(clipperPoint))
                 {
-                    entrance = new FurniturePoint(new PFPoint(array[0], array[1]), FurnitureType.Root, array[2] % 10000 >= 4000, (array[2] % 10000 % 4000 / 1000));
+                    entrance = new FurniturePoint(new PFPoint(array[0], array[1]), FurnitureType.Root, array[2] % 10000 >= 4000, (array[2] % 10000 % 4000 / 1000) * System.Math.PI / 2);
                 }
                 else
                 {
