@@ -199,7 +199,7 @@ namespace RhinoUtils
 
         private static Curve[] SplitByIntersections(Curve curve, IEnumerable<Curve> cutters)
         {
-            var cutterSegments = cutters.SelectMany(cutter => cutter.DuplicateSegments());
+            var cutterSegments = cutters.SelectMany(cutter => cutter.SafeDuplicateSegments());
 
             //Find parameters of end points on cutter segments. We need to split into many parts to also include small segments
             var intersectionKnots = new List<double>();

@@ -51,6 +51,10 @@ namespace RhinoUtils.Tests
                 Assert.NotNull(doc.InstanceDefinitions.Find("Lamp"));
                 Assert.Equal(14, NextDefinitionIndex(doc));
 
+                // a block file that is gone is skipped
+                Block.AddBlockDefinitionByImport(doc, Path.Combine(library, "Gone.3dm"), "Gone", UnitSystem.Millimeters);
+                Assert.Null(doc.InstanceDefinitions.Find("Gone"));
+
                 // the library has no 2D folder
                 var doc2D = RhinoDoc.CreateHeadless(null);
                 Block.AddBlockDefinitions(doc2D, "2D", UnitSystem.Millimeters);

@@ -109,6 +109,7 @@ namespace RhinoUtils
         {
             var blockContent = new List<GeometryBase>();
             var f3DM = File3dm.Read(blockPath);
+            if (f3DM == null) return;
 
             // Use Units = Millimeters, channge to user's UnitSystem when
             // importing

@@ -112,7 +112,7 @@ namespace RhinoUtils
 
         public static Point3d[] PolylinePoints(this Curve curve)
         {
-            var segments = curve.DuplicateSegments();
+            var segments = curve.SafeDuplicateSegments();
             var points = new Point3d[segments.Length + 1];
             for (int i = 0; i< segments.Length; i++)
             {
@@ -150,8 +150,8 @@ namespace RhinoUtils
                         result.Add(segment.PointAt(ts[j]));
                     }
                 }
-                result.Add(result.First());
             }
+            result.Add(result.First());
             return new PolylineCurve(result);
         }
 
@@ -181,7 +181,7 @@ namespace RhinoUtils
 
         public static Point3d[] Points(this Curve curve)
         {
-            var points = curve.DuplicateSegments().Select(segment => segment.PointAtStart);
+            var points = curve.SafeDuplicateSegments().Select(segment => segment.PointAtStart);
             if (curve.IsClosed)
                 return points.ToArray();
             var resultPoints = points.ToList();
