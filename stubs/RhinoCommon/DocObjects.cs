@@ -126,7 +126,7 @@ namespace Rhino.DocObjects
         public override ObjectType ObjectType => ObjectType.InstanceReference;
     }
 
-    /// <summary>A picked object; it keeps the geometry, which stays readable after the object is deleted.</summary>
+    /// <summary>A picked object, known by its id.</summary>
     public class ObjRef
     {
         internal ObjRef(Guid id)
